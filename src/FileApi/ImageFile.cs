@@ -27,7 +27,7 @@ namespace WelsaTro.FileApi
                     catch (Exception Err)
                     {
                         Console.WriteLine(Err);
-                        return null;
+                        return new Image();
                     }
                 }
             }
