@@ -120,7 +120,8 @@ namespace WelsaTro.Commands
     }
 
     /// <summary>
-    /// Execute only prints the parameter and never calls the stored callback.
+    /// Prints the parameter and calls the stored callback with it as the sender and, when it is
+    /// one, as the TextChangedEventArgs.
     /// </summary>
     public class TextDelegateCommand : CommandBase
     {
@@ -138,7 +139,7 @@ namespace WelsaTro.Commands
              
 
                 Console.WriteLine(parameter);
-
+                Callback?.Invoke(parameter, parameter as TextChangedEventArgs);
                 
             }
 

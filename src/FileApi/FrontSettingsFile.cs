@@ -61,10 +61,8 @@ namespace WelsaTro.FileApi
             }
             else
             {
-                // The file is created before its folder exists here; BaySettingsFile creates the
-                // folder first.
-                GenericFile.CreateFile(SettingsPath);
                 System.IO.Directory.CreateDirectory(AppFolder);
+                GenericFile.CreateFile(SettingsPath);
                 return new SettingsStore();
             }
 

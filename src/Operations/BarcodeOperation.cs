@@ -7,13 +7,13 @@ namespace WelsaTro.Operations
     public static class BarcodeOperation
     {
         /// <summary>
-        /// Hashes a fixed input, so every call returns the same 15 hex characters.
+        /// Hashes a new Guid, so every call returns a fresh 15 hex characters.
         /// </summary>
         public static string CreateBarcode()
         {
             using (SHA256 sha256Hash = SHA256.Create())
             {
-                byte[] bytes = sha256Hash.ComputeHash(Encoding.UTF8.GetBytes("Hello World!"));
+                byte[] bytes = sha256Hash.ComputeHash(Encoding.UTF8.GetBytes(System.Guid.NewGuid().ToString()));
                 StringBuilder builder = new StringBuilder();
                 for (int i = 0; i < bytes.Length; i++)
                 {
