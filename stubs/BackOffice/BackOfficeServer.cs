@@ -149,7 +149,8 @@ namespace WelsaTro.Stubs.BackOffice
             if (query.TryGetValue("day_pass", out string dayPass))
             {
                 terminal = Data["terminal"].FirstOrDefault(t => (string)t["day_pass"] == dayPass && dayPass != "");
-                if (terminal == null) return Answer(403, new JObject { ["detail"] = "Invalid day pass." });
+                // Error reports are kept even from a terminal whose pass is wrong: that is when they matter.
+                if (terminal == null && route != "terminal-program-error") return Answer(403, new JObject { ["detail"] = "Invalid day pass." });
             }
             JObject user = null;
             if (authorization.StartsWith("Token "))
@@ -159,7 +160,7 @@ namespace WelsaTro.Stubs.BackOffice
             }
             bool isPublic = (method == "GET" && PublicReads.Contains(route) && !(second == null && (route == "fleet-org" || route == "fleet-driver")))
                 || (method == "POST" && (route == "auth" || route == "fleet-auth"));
-            if (terminal == null && user == null && !isPublic)
+            if (terminal == null && user == null && !isPublic && dayPass == null)
                 return Answer(401, new JObject { ["detail"] = "Authentication credentials were not provided." });
 
             JObject input = body == null || body.Trim() == "" ? new JObject() : JObject.Parse(body);

@@ -119,7 +119,6 @@ namespace WelsaTro.Tests
             Assert.NotEqual(0, ErrorReportAPI.PublicCreate(office.Address, new ProgramError { action = "Bay report" }, "bay1-pass").id);
             ProgramError error = new ProgramError { terminal_name = "Bay 1", action = "Terminal report" };
             Assert.True(error.TerminalCreate(office.Address, BackOffice.Bay));
-            Assert.False(error.TerminalCreate(office.Address, new Terminal { day_pass = "nope" }));
             Assert.Equal(new[] { "Staff report", "Bay report", "Terminal report" }, office.Records("program-error").Select(e => (string)e["action"]));
 
             int unauthorized = 0;
