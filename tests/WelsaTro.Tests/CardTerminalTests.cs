@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using WelsaTro.Commands;
 using WelsaTro.Monex;
@@ -19,12 +18,6 @@ namespace WelsaTro.Tests
         {
             Assert.True(signal.Task.Wait(TimeSpan.FromSeconds(10)), "no callback within 10 s");
             return signal.Task.Result;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 500 && !condition(); i++) Thread.Sleep(20);
-            Assert.True(condition());
         }
 
         [Fact]
@@ -79,10 +72,10 @@ namespace WelsaTro.Tests
             monex.SendRequest(new MonexRequest(TransactionType.CANCEL));
             Assert.True(Wait(cancelled));
 
-            WaitFor(() => office.Records("raw-receipt").Count(r => (int)r["purchase"] == 41 && ((string)r["receipt_data"]).Contains("\"code\":\"1000\"")) == 4);
+            TestEnvironment.WaitFor(() => office.Records("raw-receipt").Count(r => (int)r["purchase"] == 41 && ((string)r["receipt_data"]).Contains("\"code\":\"1000\"")) == 4);
             Assert.Contains(office.Records("raw-receipt"), r => ((string)r["receipt_data"]).Contains("\"transactionType\":\"Sale\"") && ((string)r["receipt_data"]).Contains("\"code\":\"9\""));
             string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Pellarix", "WelsaTro", "Logs");
-            WaitFor(() => Directory.GetFiles(logs, "monex-wire-*.log").Any(f => ReadShared(f).Contains("TCP 127.0.0.1:" + terminal.Port + "] [purchase:41] [RX]")));
+            TestEnvironment.WaitFor(() => Directory.GetFiles(logs, "monex-wire-*.log").Any(f => ReadShared(f).Contains("TCP 127.0.0.1:" + terminal.Port + "] [purchase:41] [RX]")));
         }
 
         private static string ReadShared(string path)
@@ -103,7 +96,7 @@ namespace WelsaTro.Tests
             monex.BarcodeAction = code => barcode.TrySetResult(code);
 
             new ScanBarcodeCommand(monex).Execute(null);
-            WaitFor(() => terminal.Requests.Count == 1);
+            TestEnvironment.WaitFor(() => terminal.Requests.Count == 1);
             new CancelCommand(monex).Execute(null);
             Assert.True(Wait(cancelled));
             Assert.Equal(2, terminal.Requests.Count);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using WelsaTro.CallModbus;
 using WelsaTro.Stubs.BackOffice;
 using WelsaTro.Stubs.Devices;
@@ -12,13 +11,6 @@ namespace WelsaTro.Tests
     // Jobs 20-22 against relay board stand-ins; 127.0.0.9 has no board.
     public class RelayTests
     {
-        private static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end) Thread.Sleep(20);
-            Assert.True(condition());
-        }
-
         [Fact]
         public void CoilsAreWrittenAndReadBack()
         {
@@ -45,17 +37,17 @@ namespace WelsaTro.Tests
             ModbusService service = new ModbusService(office.Address, BackOffice.Bay);
 
             Assert.True(service.StartService(soap));
-            WaitFor(() => board.Coil(0) && board.Coil(1));
+            TestEnvironment.WaitFor(() => board.Coil(0) && board.Coil(1));
             RelayBoard.CoilWrite[] on = board.Writes;
             Assert.Equal(new ushort[] { 0, 1 }, on.Select(w => w.Coil));
             Assert.True(on[1].Time - on[0].Time >= TimeSpan.FromMilliseconds(300));
 
             Assert.True(service.StopService(soap));
-            WaitFor(() => !board.Coil(0) && !board.Coil(1));
+            TestEnvironment.WaitFor(() => !board.Coil(0) && !board.Coil(1));
             Assert.Equal(new ushort[] { 1, 0 }, board.Writes.Skip(2).Select(w => w.Coil));
 
             Assert.True(service.StartService(soap));
-            WaitFor(() => board.Coil(0) && board.Coil(1));
+            TestEnvironment.WaitFor(() => board.Coil(0) && board.Coil(1));
             service.StopAllService();
             Assert.False(board.Coil(0) || board.Coil(1));
             Assert.False(service.StartService(new Service { name = "Empty" }));

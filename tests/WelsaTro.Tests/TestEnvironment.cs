@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using Xunit;
 
 namespace WelsaTro.Tests
 {
@@ -18,6 +20,14 @@ namespace WelsaTro.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(root, "data")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(root, "tmp")).FullName);
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(root, true);
+        }
+
+        /// <summary>Waits up to 10 s for what a device or a background thread does.</summary>
+        internal static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end) Thread.Sleep(20);
+            Assert.True(condition());
         }
     }
 }
