@@ -49,12 +49,20 @@ namespace WelsaTro.Tests
             (int authorised, string authId) = Wait(auth);
             Assert.Equal(2000, authorised);
 
+            var incremented = new TaskCompletionSource<(int, string)>();
+            monex.PreAuthAction = (amount, card, payment, receipt) => incremented.TrySetResult((amount, payment));
+            terminal.PresentCard("MASTERCARD");
+            monex.SendPurchaseRequest(new Transaction(500, 25, authId, TransactionType.INC_AUTH), purchase);
+            Assert.Equal((500, authId), Wait(incremented));
+
             var completed = new TaskCompletionSource<int>();
             monex.CompleteAuthAction = amount => completed.TrySetResult(amount);
             terminal.PresentCard("MASTERCARD");
             monex.SendPurchaseRequest(new Transaction(1800, 90, authId, TransactionType.COMPLETE), purchase);
             Assert.Equal(1800, Wait(completed));
             Assert.Contains(terminal.Requests, r => r.Contains("\"paymentId\":\"" + authId + "\"") && r.Contains("Completion"));
+            monex.SendPurchaseRequest(new Transaction(1800, 90, authId, TransactionType.VOID), purchase);
+            TestEnvironment.WaitFor(() => terminal.Requests.Any(r => r.Contains("\"paymentId\":\"" + authId + "\"") && r.Contains("Void")));
 
             var status = new TaskCompletionSource<bool>();
             monex.StatusAction = () => status.TrySetResult(true);
@@ -72,7 +80,7 @@ namespace WelsaTro.Tests
             monex.SendRequest(new MonexRequest(TransactionType.CANCEL));
             Assert.True(Wait(cancelled));
 
-            TestEnvironment.WaitFor(() => office.Records("raw-receipt").Count(r => (int)r["purchase"] == 41 && ((string)r["receipt_data"]).Contains("\"code\":\"1000\"")) == 4);
+            TestEnvironment.WaitFor(() => office.Records("raw-receipt").Count(r => (int)r["purchase"] == 41 && ((string)r["receipt_data"]).Contains("\"code\":\"1000\"")) == 6);
             Assert.Contains(office.Records("raw-receipt"), r => ((string)r["receipt_data"]).Contains("\"transactionType\":\"Sale\"") && ((string)r["receipt_data"]).Contains("\"code\":\"9\""));
             string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Pellarix", "WelsaTro", "Logs");
             TestEnvironment.WaitFor(() => Directory.GetFiles(logs, "monex-wire-*.log").Any(f => ReadShared(f).Contains("TCP 127.0.0.1:" + terminal.Port + "] [purchase:41] [RX]")));
