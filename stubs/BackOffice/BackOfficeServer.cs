@@ -44,6 +44,9 @@ namespace WelsaTro.Stubs.BackOffice
             { "F", new[] { "fleet-driver", "fleet_account", "code" } },
         };
 
+        /// <summary>Lists the server nests into its answers; a client's copy of them is not stored.</summary>
+        private static readonly HashSet<string> NestedLists = new HashSet<string> { "line_items", "payments", "raw_receipts", "services", "drivers" };
+
         private readonly Dictionary<string, List<JObject>> Data;
         private readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         private readonly object Sync = new object();
@@ -146,11 +149,13 @@ namespace WelsaTro.Stubs.BackOffice
             }
 
             JObject terminal = null;
+            // Error reports are kept even from a terminal whose pass is wrong: that is when they matter.
+            bool stalePassReport = false;
             if (query.TryGetValue("day_pass", out string dayPass))
             {
                 terminal = Data["terminal"].FirstOrDefault(t => (string)t["day_pass"] == dayPass && dayPass != "");
-                // Error reports are kept even from a terminal whose pass is wrong: that is when they matter.
-                if (terminal == null && route != "terminal-program-error") return Answer(403, new JObject { ["detail"] = "Invalid day pass." });
+                stalePassReport = terminal == null && route == "terminal-program-error";
+                if (terminal == null && !stalePassReport) return Answer(403, new JObject { ["detail"] = "Invalid day pass." });
             }
             JObject user = null;
             if (authorization.StartsWith("Token "))
@@ -160,7 +165,7 @@ namespace WelsaTro.Stubs.BackOffice
             }
             bool isPublic = (method == "GET" && PublicReads.Contains(route) && !(second == null && (route == "fleet-org" || route == "fleet-driver")))
                 || (method == "POST" && (route == "auth" || route == "fleet-auth"));
-            if (terminal == null && user == null && !isPublic && dayPass == null)
+            if (terminal == null && user == null && !isPublic && !stalePassReport)
                 return Answer(401, new JObject { ["detail"] = "Authentication credentials were not provided." });
 
             JObject input = body == null || body.Trim() == "" ? new JObject() : JObject.Parse(body);
@@ -195,7 +200,7 @@ namespace WelsaTro.Stubs.BackOffice
                 return Answer(200, ActiveDeal(ActiveDeals(null).FirstOrDefault()));
 
             string resource = TerminalRoutes.GetValueOrDefault(route, route);
-            if (!Data.ContainsKey(resource)) return Answer(404, new JObject { ["detail"] = "Not found." });
+            if (!Data.ContainsKey(resource)) return NotFound();
             List<JObject> records = Data[resource];
 
             if (second == null)
@@ -212,10 +217,10 @@ namespace WelsaTro.Stubs.BackOffice
 
             int id = int.Parse(second);
             JObject record = id == 0 && method == "GET" ? FindByQuery(records, query) : Find(resource, id);
-            if (record == null) return Answer(404, new JObject { ["detail"] = "Not found." });
+            if (record == null) return NotFound();
             if (resource == "terminal" && method == "GET" && record != terminal && user == null) return Answer(403);
             if (query.TryGetValue("card_number", out string cardNumber) && (string)record["card_number"] != cardNumber)
-                return Answer(404, new JObject { ["detail"] = "Not found." });
+                return NotFound();
             switch (method)
             {
                 case "GET":
@@ -229,6 +234,11 @@ namespace WelsaTro.Stubs.BackOffice
                     return Answer(200, Out(resource, record));
             }
             return Answer(405);
+        }
+
+        private static Reply NotFound()
+        {
+            return Answer(404, new JObject { ["detail"] = "Not found." });
         }
 
         private JObject UserByToken(string token)
@@ -293,10 +303,7 @@ namespace WelsaTro.Stubs.BackOffice
             JObject clean = new JObject();
             foreach (JProperty property in input.Properties())
             {
-                if (property.Name.Any(char.IsUpper) || property.Name == "id") continue;
-                if (property.Name == "line_items" || property.Name == "payments" || property.Name == "raw_receipts"
-                    || property.Name == "services" || property.Name == "drivers")
-                    continue;
+                if (property.Name.Any(char.IsUpper) || property.Name == "id" || NestedLists.Contains(property.Name)) continue;
                 clean[property.Name] = property.Value;
             }
             return clean;
@@ -347,7 +354,7 @@ namespace WelsaTro.Stubs.BackOffice
             {
                 string field = resource == "service-category" && filter.Key == "terminal" ? "bay" : filter.Key;
                 if (field == "day_pass" || field == "page" || field == "page_size") continue;
-                rows = rows.Where(r => r[field] == null || string.Equals(r[field].ToString(), filter.Value, StringComparison.OrdinalIgnoreCase)).ToList();
+                rows = rows.Where(r => r[field] == null || string.Equals(r[field].ToString(), filter.Value, StringComparison.OrdinalIgnoreCase));
             }
             if (resource == "special-package" && terminal != null)
                 rows = rows.Where(r => r["terminal"] == null || r["terminal"].Type == JTokenType.Null || (int)r["terminal"] == (int)terminal["id"]);
@@ -381,8 +388,7 @@ namespace WelsaTro.Stubs.BackOffice
                 user = Data["user"].FirstOrDefault(u => (string)u["email"] == email && (string)u["password"] == (string)login["password"]);
             else
             {
-                JObject terminal = Find("terminal", (int?)login["terminal_id"] ?? 0);
-                user = terminal == null || (string)terminal["day_pass"] != (string)login["day_pass"] ? null
+                user = !HoldsItsTerminalsPass(login) ? null
                     : Data["user"].FirstOrDefault(u => (int?)u["identifier"] == (int?)login["identifier"] && (int?)u["pin"] == (int?)login["pin"]);
             }
             return user == null ? Answer(400, new JObject { ["detail"] = "Unable to log in with provided credentials." }) : Answer(200, Out("user", user));
@@ -390,11 +396,17 @@ namespace WelsaTro.Stubs.BackOffice
 
         private Reply FleetLogin(JObject login)
         {
-            JObject terminal = Find("terminal", (int?)login["terminal_id"] ?? 0);
             JObject driver = Find("fleet-driver", (int?)login["driver_id"] ?? 0);
-            bool valid = terminal != null && (string)terminal["day_pass"] == (string)login["day_pass"]
+            bool valid = HoldsItsTerminalsPass(login)
                 && driver != null && (bool?)driver["enabled"] == true && (int?)driver["pin"] == (int?)login["pin"];
             return valid ? Answer(200, Out("fleet-driver", driver)) : Answer(400, new JObject { ["detail"] = "Invalid driver or pin." });
+        }
+
+        /// <summary>True when the login's terminal_id names a terminal whose pass is the login's day_pass.</summary>
+        private bool HoldsItsTerminalsPass(JObject login)
+        {
+            JObject terminal = Find("terminal", (int?)login["terminal_id"] ?? 0);
+            return terminal != null && (string)terminal["day_pass"] == (string)login["day_pass"];
         }
 
         /// <summary>Deals whose state is active and whose window holds now, of one car wash or of any.</summary>
@@ -429,7 +441,7 @@ namespace WelsaTro.Stubs.BackOffice
 
         private Reply Lock(JObject card, bool locking)
         {
-            if (card == null) return Answer(404, new JObject { ["detail"] = "Not found." });
+            if (card == null) return NotFound();
             if (locking && (bool?)card["in_use"] == true) return Answer(409, new JObject { ["detail"] = "Card is in use." });
             card["in_use"] = locking;
             return Answer(200, Out("wash-card", card));
