@@ -356,6 +356,7 @@ namespace WelsaTro.Monex
                     if (string.IsNullOrEmpty(response))
                     {
                         SendError("TCP Connection Response", "Response is Null or Empty", "Customer Error, code: 9");
+                        ErrorAction?.Invoke("No Response from Payment Machine");
                         return;
                     }
 

@@ -226,7 +226,10 @@ namespace WelsaTro.Stubs.BackOffice
                 case "GET":
                     return Answer(200, Out(resource, record));
                 case "PATCH":
-                    record.Merge(Clean(input), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace, MergeNullValueHandling = MergeNullValueHandling.Merge });
+                    JObject changes = Clean(input);
+                    // A terminal read without a token has no day pass; an update carrying none keeps the stored one.
+                    if (resource == "terminal" && changes["day_pass"]?.Type == JTokenType.Null) changes.Remove("day_pass");
+                    record.Merge(changes, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace, MergeNullValueHandling = MergeNullValueHandling.Merge });
                     record["id"] = id;
                     return Answer(200, Out(resource, record));
                 case "DELETE":
@@ -296,27 +299,27 @@ namespace WelsaTro.Stubs.BackOffice
 
         /// <summary>
         /// Keeps the record fields the client sends (snake_case) and drops its display-only
-        /// properties (PascalCase), the id and the nested lists the server fills itself.
+        /// properties (PascalCase), the id and the nested lists and records the server fills itself.
         /// </summary>
         private static JObject Clean(JObject input)
         {
             JObject clean = new JObject();
             foreach (JProperty property in input.Properties())
             {
-                if (property.Name.Any(char.IsUpper) || property.Name == "id" || NestedLists.Contains(property.Name)) continue;
+                if (property.Name.Any(char.IsUpper) || property.Name == "id" || NestedLists.Contains(property.Name) || property.Value.Type == JTokenType.Object) continue;
                 clean[property.Name] = property.Value;
             }
             return clean;
         }
 
-        /// <summary>A multipart form as a record: typed fields, and each file stored and named by the address that serves it.</summary>
+        /// <summary>A multipart form as a record: typed fields (a number only when written plainly), and each file stored and named by the address that serves it.</summary>
         private JObject FromForm(IFormCollection form, string resource)
         {
             JObject record = new JObject();
             foreach (var field in form)
             {
                 string value = field.Value.ToString();
-                record[field.Key] = long.TryParse(value, out long number) ? new JValue(number)
+                record[field.Key] = long.TryParse(value, out long number) && number.ToString() == value ? new JValue(number)
                     : bool.TryParse(value, out bool flag) ? new JValue(flag) : new JValue(value);
             }
             foreach (IFormFile file in form.Files)

@@ -125,8 +125,8 @@ namespace WelsaTro.Tests
 
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             File.WriteAllBytes(file, new byte[] { 137, 80, 78, 71, 9, 9 });
-            RetailProduct product = RetailProductAPI.Create(ep, new RetailProduct { code = "R200", cost = 1250, description = "Wax tin" }, BackOffice.Token, file);
-            Assert.Equal(1250, product.cost);
+            RetailProduct product = RetailProductAPI.Create(ep, new RetailProduct { code = "0421337", cost = 1250, description = "Wax tin" }, BackOffice.Token, file);
+            Assert.Equal(1250, BarcodeIndexAPI.Create(ep, new BarcodeIndex { code = "0421337", code_type = "R" }, BackOffice.Token).retail_product.Value.cost);
             using (HttpClient http = new HttpClient())
                 Assert.Equal(new byte[] { 137, 80, 78, 71, 9, 9 }, http.GetByteArrayAsync(product.ImageURI).Result);
             product.archived = true;
@@ -152,8 +152,12 @@ namespace WelsaTro.Tests
 
             BarcodeIndex created = BarcodeIndexAPI.Create(ep, new BarcodeIndex { code = "WC1002", code_type = "W" }, BackOffice.Token);
             Assert.Equal(6, BarcodeIndexAPI.Get(ep).Length);
-            created.code = "WC1001";
-            Assert.Equal("WC1001", BarcodeIndexAPI.Update(ep, created, BackOffice.Token).code);
+            BarcodeIndex read = BarcodeIndexAPI.GetOne(ep, "WC1002", BackOffice.Token);
+            Assert.NotNull(read.wash_card);
+            (read.code, read.code_type) = ("P0002", "Y");
+            Assert.Equal("P0002", BarcodeIndexAPI.Update(ep, read, BackOffice.Token).code);
+            BarcodeIndex moved = BarcodeIndexAPI.PublicGetOne(ep, "P0002", "bay1-pass");
+            Assert.Equal((2100, false), (moved.purchase.Value.total, moved.wash_card.HasValue));
             Assert.Equal(created.id, BarcodeIndexAPI.Delete(ep, created.id, BackOffice.Token));
         }
 

@@ -49,6 +49,10 @@ namespace WelsaTro.Tests
             bay.name = "Bay One";
             Assert.Equal("Bay One", TerminalAPI.Update(office.Address, bay, BackOffice.Token).name);
             Assert.Equal("Bay One", TerminalAPI.TerminalCheck(office.Address, BackOffice.Bay).name);
+            Terminal front = TerminalAPI.GetTerminals(office.Address).Single(t => t.id == 2);
+            front.name = "Front";
+            Assert.Equal("Front", TerminalAPI.Update(office.Address, front, BackOffice.Token).name);
+            Assert.Equal("Front", TerminalAPI.TerminalCheck(office.Address, BackOffice.Front).name);
         }
 
         [Fact]

@@ -33,6 +33,13 @@ namespace WelsaTro.Tests
             monex.SendPurchaseRequest(new Transaction(1500, 75, TransactionType.SALE), purchase);
             Assert.Equal("Can't read card. Try again", Wait(error));
 
+            int closedPort;
+            using (CardTerminal gone = new CardTerminal("127.0.0.1", 0)) closedPort = gone.Port;
+            var unreachable = new TaskCompletionSource<string>();
+            MonexConnection nobody = new MonexConnection(BackOffice.Bay, office.Address, "tcp", "127.0.0.1", closedPort, null) { ErrorAction = status => unreachable.TrySetResult(status) };
+            nobody.SendPurchaseRequest(new Transaction(900, 45, TransactionType.SALE), purchase);
+            Assert.Equal("No Response from Payment Machine", Wait(unreachable));
+
             var sale = new TaskCompletionSource<(int, string, string, string)>();
             monex.SaleAction = (amount, card, payment, receipt) => sale.TrySetResult((amount, card, payment, receipt));
             terminal.PresentCard("VISA");
