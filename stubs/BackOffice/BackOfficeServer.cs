@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -79,6 +80,12 @@ namespace WelsaTro.Stubs.BackOffice
         public JObject[] Records(string resource)
         {
             lock (Sync) return Data[resource].Select(r => (JObject)r.DeepClone()).ToArray();
+        }
+
+        /// <summary>Blocks until the web host stops: it takes Ctrl+C and SIGTERM (kill) itself.</summary>
+        public void WaitForShutdown()
+        {
+            App.WaitForShutdown();
         }
 
         public void Dispose()

@@ -2,8 +2,6 @@
 // the sample data in seed.json. Usage: dotnet run --project stubs/BackOffice [prefix] [seed file]
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace WelsaTro.Stubs.BackOffice
 {
@@ -17,11 +15,7 @@ namespace WelsaTro.Stubs.BackOffice
             {
                 server.Start(prefix);
                 Console.WriteLine("Back office stand-in listening on " + server.Address + "/ (Ctrl+C stops it)");
-                ManualResetEvent stop = new ManualResetEvent(false);
-                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-                // SIGTERM (kill) ends it too; the web host would otherwise take the signal and keep it waiting.
-                using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Set(); }))
-                    stop.WaitOne();
+                server.WaitForShutdown();
             }
         }
     }
