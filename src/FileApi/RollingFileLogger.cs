@@ -160,13 +160,12 @@ namespace WelsaTro.FileApi
         {
             var ct = _cts.Token;
             var sw = Stopwatch.StartNew();
+            var batch = new StringBuilder(64 * 1024);
+            int batchCount = 0;
 
             try
             {
                 EnsureWriter();
-
-                var batch = new StringBuilder(64 * 1024);
-                int batchCount = 0;
 
                 while (!ct.IsCancellationRequested)
                 {
@@ -210,6 +209,8 @@ namespace WelsaTro.FileApi
                 // Final drain to disk
                 try
                 {
+                    // A batch still held when the loop ended is written before the queue.
+                    if (batchCount > 0) WriteBatch(batch, ref batchCount);
                     var remaining = new StringBuilder(64 * 1024);
                     int remCount = 0;
                     string item;

@@ -10,8 +10,7 @@ namespace WelsaTro.FileApi
         public static readonly string SERVICE_FILENAME = "services.dat";
         /// <summary>
         /// Always returns an array, never null, when the file is missing or unreadable; the file is
-        /// reset to an empty list in those cases. A file holding the JSON literal null would still
-        /// return null.
+        /// reset to an empty list in those cases.
         /// </summary>
         public static ServiceCategory[] GetServicesFile(Action<string, string> LogError)
         {
@@ -26,9 +25,9 @@ namespace WelsaTro.FileApi
                     try
                     {
                         // An empty string from a decode failure deserializes to null without
-                        // throwing and is returned as is.
+                        // throwing and is returned as an empty array.
                         ServiceCategory[] Services = JsonConvert.DeserializeObject<ServiceCategory[]>(ServicesFileData); // Will catch Newtonsoft errors
-                        return Services;
+                        return Services ?? new ServiceCategory[0];
                     }
                     catch (Exception Error)
                     {

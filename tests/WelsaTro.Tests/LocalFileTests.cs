@@ -100,6 +100,15 @@ namespace WelsaTro.Tests
             Assert.Contains("line 2 ", File.ReadAllText(Path.Combine(dir, "wire-" + day + "-001.log")));
             Assert.Contains("line 3 ", File.ReadAllText(Path.Combine(dir, "wire-" + day + "-002.log")));
             Assert.Equal(2, Directory.GetFiles(dir).Length);
+
+            // A line already taken into a batch that is not due yet is still written on Dispose.
+            string held = Path.Combine(Path.GetTempPath(), "welsatro-log-" + Guid.NewGuid().ToString("N"));
+            using (var logger = new RollingFileLogger(held, "wire", 10000))
+            {
+                logger.Log("held in a batch");
+                Thread.Sleep(300);
+            }
+            Assert.Contains("held in a batch", File.ReadAllText(Directory.GetFiles(held).Single()));
         }
     }
 }
