@@ -66,7 +66,7 @@ namespace WelsaTro.Api
         }
         public static NetResponse PublicGet(string address)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             // Runs the async work on the thread pool before blocking with Result, so a caller on a
             // UI thread cannot deadlock on its own captured context.
             Task<NetResponse> task = Task.Run(async () => await GetAsync(HttpClient, address));
@@ -75,7 +75,7 @@ namespace WelsaTro.Api
 
         public static NetResponse Get(string address, string AuthToken)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             // Authenticated calls use the "Token <value>" scheme; the Bearer scheme appears only
             // in WashCardAuthGetDeals.
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
@@ -91,7 +91,7 @@ namespace WelsaTro.Api
             NetResponse NetResp;
             try
             {
-                HttpResponseMessage response = await HttpClient.GetAsync(address);
+                using HttpResponseMessage response = await HttpClient.GetAsync(address);
 
                 bool success = response.IsSuccessStatusCode;
                 if (success)
@@ -129,10 +129,10 @@ namespace WelsaTro.Api
         public static NetResponse Create(string address, string content, string AuthToken)
         {
 
-            StringContent _StringContent = new StringContent(content);
+            using StringContent _StringContent = new StringContent(content);
             _StringContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -147,7 +147,7 @@ namespace WelsaTro.Api
         /// </summary>
         public static NetResponse CreateForm(string address, MultipartFormDataContent content, string AuthToken)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -157,10 +157,10 @@ namespace WelsaTro.Api
         }
         public static NetResponse PublicCreate(string address, string content)
         {
-            StringContent _StringContent = new StringContent(content);
+            using StringContent _StringContent = new StringContent(content);
             _StringContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -169,7 +169,7 @@ namespace WelsaTro.Api
         }
         public static NetResponse PublicCreateForm(string address, MultipartFormDataContent content)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -182,7 +182,7 @@ namespace WelsaTro.Api
             try
             {
                 // A non-success status does not throw; it falls through to FailedResponse.
-                HttpResponseMessage response = await HttpClient.PostAsync(address, content);
+                using HttpResponseMessage response = await HttpClient.PostAsync(address, content);
 
                 Console.WriteLine("response");
                 // This prints the content object, not the body text.
@@ -221,7 +221,7 @@ namespace WelsaTro.Api
             NetResponse NetResp;
             try
             {
-                HttpResponseMessage response = await HttpClient.PostAsync(address, content);
+                using HttpResponseMessage response = await HttpClient.PostAsync(address, content);
                 Console.WriteLine(response);
                 bool success = response.IsSuccessStatusCode;
                 if (success)
@@ -259,11 +259,11 @@ namespace WelsaTro.Api
         /// </summary>
         public static NetResponse Update(string address, string content, string AuthToken)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            StringContent _StringContent = new StringContent(content);
+            using StringContent _StringContent = new StringContent(content);
             _StringContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
             Task<NetResponse> task = Task.Run(async () => await UpdateAsync(HttpClient, address, _StringContent));
@@ -276,9 +276,9 @@ namespace WelsaTro.Api
         /// </summary>
         public static NetResponse UpdateForm(string address, string content, string AuthToken)
         {
-            StringContent _StringContent = new StringContent(content);
+            using StringContent _StringContent = new StringContent(content);
             _StringContent.Headers.ContentType = new MediaTypeHeaderValue("multipart/form-data");
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("multipart/form-data"));
@@ -289,10 +289,10 @@ namespace WelsaTro.Api
 
         public static NetResponse PublicUpdate(string address, string content)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            StringContent _StringContent = new StringContent(content);
+            using StringContent _StringContent = new StringContent(content);
             _StringContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
             Task<NetResponse> task = Task.Run(async () => await UpdateAsync(HttpClient, address, _StringContent));
@@ -305,8 +305,8 @@ namespace WelsaTro.Api
             try
             {
                 // HttpMethod is built from a string because this HttpClient has no PatchAsync.
-                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), address) { Content = content };
-                HttpResponseMessage response = await HttpClient.SendAsync(request);
+                using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), address) { Content = content };
+                using HttpResponseMessage response = await HttpClient.SendAsync(request);
 
                 bool success = response.IsSuccessStatusCode;
                 if (success)
@@ -343,7 +343,7 @@ namespace WelsaTro.Api
         /// </summary>
         public static NetResponse Delete(string address, string AuthToken)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             HttpClient.DefaultRequestHeaders.Add("Authorization", "Token " + AuthToken);
 
             Task<NetResponse> task = Task.Run(async () => await DeleteAsync(HttpClient, address));
@@ -352,7 +352,7 @@ namespace WelsaTro.Api
 
         public static NetResponse PublicDelete(string address)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
 
             Task<NetResponse> task = Task.Run(async () => await DeleteAsync(HttpClient, address));
             return task.Result;
@@ -363,7 +363,7 @@ namespace WelsaTro.Api
             NetResponse NetResp;
             try
             {
-                HttpResponseMessage response = await HttpClient.DeleteAsync(address);
+                using HttpResponseMessage response = await HttpClient.DeleteAsync(address);
 
                 bool success = response.IsSuccessStatusCode;
                 if (success)
@@ -401,8 +401,8 @@ namespace WelsaTro.Api
         /// </summary>
         public static NetResponse Post(string address, string content)
         {
-            HttpClient HttpClient = new HttpClient();
-            StringContent _StringContent = new StringContent(content, Encoding.UTF8, "application/json");
+            using HttpClient HttpClient = new HttpClient();
+            using StringContent _StringContent = new StringContent(content, Encoding.UTF8, "application/json");
             Task<NetResponse> task = Task.Run(async () => await PostAsync(HttpClient, address, _StringContent));
             return task.Result;
         }
@@ -412,8 +412,8 @@ namespace WelsaTro.Api
             NetResponse NetResp;
             try
             {
-                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), address) { Content = content };
-                HttpResponseMessage response = await HttpClient.SendAsync(request);
+                using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), address) { Content = content };
+                using HttpResponseMessage response = await HttpClient.SendAsync(request);
 
                 bool success = response.IsSuccessStatusCode;
                 if (success)

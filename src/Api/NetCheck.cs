@@ -10,7 +10,7 @@ namespace WelsaTro.Api
         /// </summary>
         public static bool Start(string address) 
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             // Same thread-pool hop as the Generic helpers, so blocking on Result does not deadlock
             // a UI thread.
             Task<bool> task = Task.Run(async () => await GetAsync(HttpClient, address + "/"));
@@ -23,7 +23,7 @@ namespace WelsaTro.Api
             {
                 // Any exception, including DNS and timeout failures, turns into false below
                 // instead of propagating.
-                HttpResponseMessage response = await HttpClient.GetAsync(address);
+                using HttpResponseMessage response = await HttpClient.GetAsync(address);
 
                 bool success = response.IsSuccessStatusCode;
                 if (success)

@@ -87,7 +87,7 @@ namespace WelsaTro.Types
         public readonly static string DEBIT = "D";
         public readonly static string WASH_CARD = "W";
         public readonly static string FLEET_ACCOUNT = "F";
-        public readonly static string CODE = "C";
+        public readonly static string CODE = "O";
         public readonly static string PACKAGE = "P";
         public readonly static string REWARDS = "R";
         public readonly static string CASH = "H";

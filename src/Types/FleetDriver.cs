@@ -25,8 +25,8 @@ namespace WelsaTro.Types
         public override string ToString()
         {
             string result = string.Empty;
-            FieldInfo[] fields = typeof(FleetDriver).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo field in fields)
+            PropertyInfo[] fields = typeof(FleetDriver).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (PropertyInfo field in fields)
                 result += field.Name + ": " + field.GetValue(this);
             return result;
         }

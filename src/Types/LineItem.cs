@@ -29,8 +29,8 @@ namespace WelsaTro.Types
         public override string ToString()
         {
             string result = "";
-            FieldInfo[] fields = typeof(LineItem).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo field in fields)
+            PropertyInfo[] fields = typeof(LineItem).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (PropertyInfo field in fields)
                 result += field.Name + ": " + field.GetValue(this);
             return result;
         }

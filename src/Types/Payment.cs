@@ -21,8 +21,8 @@ namespace WelsaTro.Types
         public override string ToString()
         {
             string result = string.Empty;
-            FieldInfo[] fields = typeof(Payment).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo field in fields)
+            PropertyInfo[] fields = typeof(Payment).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (PropertyInfo field in fields)
                 result += field.Name + ": " + field.GetValue(this);
             return result;
         }

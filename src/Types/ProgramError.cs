@@ -18,13 +18,13 @@ namespace WelsaTro.Types
         public string stacktrace { get; set; }
 
         /// <summary>
-        /// Lists the type's public instance fields by reflection, not its properties.
+        /// Lists the type's public instance properties by reflection.
         /// </summary>
         public override string ToString()
         {
             string result = string.Empty;
-            FieldInfo[] fields = typeof(ProgramError).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo field in fields)
+            PropertyInfo[] fields = typeof(ProgramError).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (PropertyInfo field in fields)
                 result += field.Name + ": " + field.GetValue(this);
             return result;
         }

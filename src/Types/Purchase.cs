@@ -53,8 +53,8 @@ namespace WelsaTro.Types
         public override string ToString()
         {
             string result = string.Empty;
-            FieldInfo[] fields = typeof(Purchase).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo field in fields)
+            PropertyInfo[] fields = typeof(Purchase).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (PropertyInfo field in fields)
                 result += field.Name + ": " + field.GetValue(this);
             return result;
         }

@@ -18,9 +18,7 @@ namespace WelsaTro.Types
         public override string ToString()
         {
             string _ToString = string.Empty;
-            // Reflection over public fields finds none here because every member is an
-            // auto-property, so the result is an empty string.
-            FieldInfo[] fieldInfos = typeof(RawReceipt).GetFields(
+            PropertyInfo[] fieldInfos = typeof(RawReceipt).GetProperties(
                 BindingFlags.Public | BindingFlags.Instance);
             foreach (var fi in fieldInfos)
                 _ToString += fi.Name + ": "+ fi.GetValue(this)?.ToString();

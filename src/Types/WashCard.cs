@@ -53,13 +53,10 @@ namespace WelsaTro.Types
             }
         }
 
-        /// <summary>
-        /// This reflects over LineItem's fields but reads them from a WashCard.
-        /// </summary>
         public override string ToString()
         {
             string _ToString = string.Empty;
-            FieldInfo[] fieldInfos = typeof(LineItem).GetFields(
+            PropertyInfo[] fieldInfos = typeof(WashCard).GetProperties(
                 BindingFlags.Public | BindingFlags.Instance);
             foreach (var fi in fieldInfos)
                 _ToString += fi.Name + ": " + fi.GetValue(this)?.ToString();

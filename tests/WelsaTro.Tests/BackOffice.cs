@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
 using WelsaTro.Stubs.BackOffice;
 using WelsaTro.Types;
 
@@ -17,6 +19,13 @@ namespace WelsaTro.Tests
             BackOfficeServer server = new BackOfficeServer(Path.Combine(AppContext.BaseDirectory, "seed.json"));
             server.Start("http://127.0.0.1:0");
             return server;
+        }
+
+        /// <summary>Client connections to the stand-in that are still open.</summary>
+        public static int OpenConnections(BackOfficeServer office)
+        {
+            int port = new Uri(office.Address).Port;
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Count(c => c.State == TcpState.Established && c.RemoteEndPoint.Port == port);
         }
     }
 }

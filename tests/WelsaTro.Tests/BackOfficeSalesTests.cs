@@ -82,6 +82,16 @@ namespace WelsaTro.Tests
 
             Assert.False(purchase.TerminalCreate(ep, new Terminal { name = "Bay 9", day_pass = "stale" }, "Checkout"));
             Assert.Contains(office.Records("program-error"), e => (string)e["action"] == "Purchase Create Did Not Save" && (string)e["viewmodel"] == "Checkout");
+            // Failed saves report the record's values.
+            Terminal stale = new Terminal { name = "Bay 9", day_pass = "stale" };
+            Assert.False(line.TerminalUpdate(ep, stale, "Checkout"));
+            Assert.False(payment.TerminalUpdate(ep, stale, "Checkout"));
+            Assert.False(new RawReceipt { purchase = purchase.id, receipt_data = "DECLINED" }.TerminalCreate(ep, stale, "Checkout"));
+            string[] reports = office.Records("program-error").Select(e => (string)e["stacktrace"]).ToArray();
+            Assert.Contains(reports, r => r.Contains("code: P0100"));
+            Assert.Contains(reports, r => r.Contains("description: Gold Wash"));
+            Assert.Contains(reports, r => r.Contains("monex_id: mx-100"));
+            Assert.Contains(reports, r => r.Contains("receipt_data: DECLINED"));
 
             Assert.Equal(3, PurchaseAPI.Get(ep, BackOffice.Token).Length);
             Assert.Equal(2, PurchaseAPI.Get(ep, BackOffice.Token, "page=1&page_size=2").Length);
@@ -109,6 +119,7 @@ namespace WelsaTro.Tests
             Assert.Equal(3, PaymentAPI.Get(ep, BackOffice.Token).Length);
             Assert.Equal("X", RawReceiptAPI.Create(ep, new RawReceipt { purchase = 1, receipt_data = "X" }, BackOffice.Token).receipt_data);
             Assert.Equal(0, RawReceiptAPI.PublicCreate(ep, new RawReceipt { purchase = 1 }, "stale").id);
+            Assert.Equal(0, BackOffice.OpenConnections(office));
         }
 
         [Fact]
@@ -165,8 +176,9 @@ namespace WelsaTro.Tests
         public void EmailReceipts()
         {
             using BackOfficeServer office = BackOffice.Start();
-            Assert.True(EmailReceiptAPI.PublicSend(office.Address, 1, "sam@example.com", "bay1-pass"));
+            Assert.True(EmailReceiptAPI.PublicSend(office.Address, 1, "sam+wash@example.com", "bay1-pass"));
             string receipt = Assert.Single(office.Outbox);
+            Assert.StartsWith("To: sam+wash@example.com\n", receipt);
             Assert.Contains("1 x Soap  $10.00", receipt);
             Assert.Contains("Total  $10.50", receipt);
             Assert.False(EmailReceiptAPI.PublicSend(office.Address, 1, "", "bay1-pass"));

@@ -13,7 +13,10 @@ namespace WelsaTro.Tests
         public void NetCheckReachesTheBackOffice()
         {
             using (BackOfficeServer office = BackOffice.Start())
+            {
                 Assert.True(NetCheck.Start(office.Address));
+                Assert.Equal(0, BackOffice.OpenConnections(office));
+            }
             Assert.False(NetCheck.Start("http://127.0.0.1:1"));
         }
 

@@ -98,7 +98,8 @@ namespace WelsaTro.Tests
             Assert.Equal("Undefined", ServiceType.GetDisplay("pr"));
             Assert.Equal("One Time", BarcodeType.GetDisplay("O"));
             Assert.Equal("Special Package", ItemType.GetDisplay("S"));
-            Assert.Equal("Credit", PaymentMethod.GetDisplay(PaymentMethod.CODE));
+            Assert.Equal("Code", PaymentMethod.GetDisplay(PaymentMethod.CODE));
+            Assert.Equal("Code", new Payment { payment_method = PaymentMethod.CODE }.PaymentMethodDisplay);
             Assert.Equal("Cash", PaymentMethod.GetDisplay("H"));
             Assert.Equal("Undefined", PaymentMethod.GetDisplay(null));
 
