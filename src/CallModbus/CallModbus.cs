@@ -153,24 +153,28 @@ namespace WelsaTro.CallModbus
         }
 
         /// <summary>
-        /// Runs on a timer thread, while StartService and StopService enqueue from other threads on
-        /// the same unsynchronized queue.
+        /// Runs on a timer thread, while StartService and StopService enqueue from other threads;
+        /// the queue is locked, so an enqueue can't fall between the empty check and the stop.
         /// </summary>
         private void ExecuteQueueAction(Object source, ElapsedEventArgs e) {
             
             // An empty queue stops the timer; the next StartService or StopService starts it
             // again, first firing 250 ms later.
-            if(QueueActions.Count == 0)
+            QueueAction QA;
+            lock (QueueActions)
             {
-                Timer.Interval = 250;
-                Timer.Stop();
-                return;
-            }
+                if(QueueActions.Count == 0)
+                {
+                    Timer.Interval = 250;
+                    Timer.Stop();
+                    return;
+                }
 
-            QueueAction QA = QueueActions.Dequeue(); 
-            // The next step waits for this step's duration in milliseconds; Interval throws
-            // ArgumentException when duration is zero or less.
-            Timer.Interval = QA.Function.duration;
+                QA = QueueActions.Dequeue(); 
+            }
+            // The next step waits for this step's duration in milliseconds, at least 1 ms, since
+            // Interval throws ArgumentException when it is zero or less.
+            Timer.Interval = Math.Max(1, QA.Function.duration);
             // The write runs on its own thread so a slow TCP connect cannot hold up the timer;
             // writes may therefore overlap and finish out of order.
             Thread Write = new Thread(() => this.Write(QA.Function, QA.Active));
@@ -185,10 +189,13 @@ namespace WelsaTro.CallModbus
                 Coils.WriteCoil(Function.network_address, (byte)Function.slave_id, (ushort)Function.coil_number, Active);
                 // ActiveCoils records what is switched on so StopAllService can turn it off;
                 // failed writes are not recorded.
-                if(Active)
-                    ActiveCoils.Add(Function);
-                else
-                    ActiveCoils.Remove(Function);
+                lock (ActiveCoils)
+                {
+                    if(Active)
+                        ActiveCoils.Add(Function);
+                    else
+                        ActiveCoils.Remove(Function);
+                }
             }
             catch(Exception ex)
             {
@@ -248,7 +255,7 @@ namespace WelsaTro.CallModbus
             {
                 for (int i = 0; i < Service.Wash_Functions.Length; i++)
                 {
-                    QueueActions.Enqueue(new QueueAction { Function = Service.Wash_Functions[i], Active = true });
+                    lock (QueueActions) QueueActions.Enqueue(new QueueAction { Function = Service.Wash_Functions[i], Active = true });
 
                 }
             }
@@ -283,7 +290,7 @@ namespace WelsaTro.CallModbus
             {
                 for (int i = Service.Wash_Functions.Length - 1; i >= 0; i--)
                 {
-                    QueueActions.Enqueue(new QueueAction { Function = Service.Wash_Functions[i], Active = false });
+                    lock (QueueActions) QueueActions.Enqueue(new QueueAction { Function = Service.Wash_Functions[i], Active = false });
 
                 }
             }
@@ -316,9 +323,11 @@ namespace WelsaTro.CallModbus
         /// </summary>
         public void StopAllService() 
         {
-            // ActiveCoils is not cleared here, and a Write thread adding or removing during this
-            // loop makes the foreach throw.
-            foreach (WashFunction wf in ActiveCoils)
+            // ActiveCoils is not cleared here; the loop runs over a copy taken under the lock, so
+            // a Write thread adding or removing meanwhile does not disturb it.
+            WashFunction[] Recorded;
+            lock (ActiveCoils) Recorded = ActiveCoils.ToArray();
+            foreach (WashFunction wf in Recorded)
             {
                 try
                 {

@@ -145,10 +145,14 @@ namespace WelsaTro.Monex
 
             if (PortCheckTimeout == null)
             {
+                // The device answered an earlier check, so this check waits for it afresh.
+                PortFound = false;
                 InitTimers();
             }
             try
             {
+                // A port left open by an earlier check is closed first so this one can open it.
+                if (_SerialPort != null && _SerialPort.IsOpen) _SerialPort.Close();
                 // Fixed line settings: 19200 baud, even parity, 8 data bits, 1 stop bit.
                 _SerialPort = new SerialPort(USBPort, 19200, Parity.Even, 8, StopBits.One);
                 _SerialPort.DataReceived += new SerialDataReceivedEventHandler(SerialDataReceived);
@@ -177,18 +181,19 @@ namespace WelsaTro.Monex
 
         private void HandleAlive()
         {
-            // This runs only once. Later alive codes do not raise PortConnectAction again.
+            // This runs once per check. Later alive codes do not raise PortConnectAction again.
             if (PortFound) return;
             PortFound = true;
             PortConnectAction?.Invoke(true);
             if (PortCheckTimeout != null)
             {
                 // Stopping and disposing the timer ends the retry loop once the device has
-                // answered.
+                // answered; the next CheckPortStatus creates a new one.
                 PortCheckTimeout.Enabled = false;
                 PortCheckTimeout?.Stop();
                 PortCheckTimeout.Elapsed -= new System.Timers.ElapsedEventHandler(TimeoutPort);
                 PortCheckTimeout?.Dispose();
+                PortCheckTimeout = null;
             }
         }
 

@@ -196,6 +196,7 @@ namespace WelsaTro.Monex
                         item.Completion.TrySetResult(null);
                     else
                         item.Completion.TrySetCanceled(item.CancellationToken);
+                    item.Dispose();
                     continue;
                 }
 
@@ -354,9 +355,11 @@ namespace WelsaTro.Monex
 
                 Task completed = await Task.WhenAny(readTask, delayTask).ConfigureAwait(false);
                 // When the delay wins, the pending read is left outstanding; closing the socket
-                // afterwards ends it.
+                // afterwards ends it. A cancellation before any final code ends the request as
+                // cancelled rather than returning what was read so far.
                 if (completed == delayTask)
                 {
+                    if (!sawFinalResponseCode) cancellationToken.ThrowIfCancellationRequested();
                     Console.WriteLine("[MonexTCP] Final response quiet window elapsed.");
                     break;
                 }

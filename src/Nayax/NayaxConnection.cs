@@ -183,15 +183,18 @@ namespace WelsaTro.Nayax
                 _stream = _client.GetStream();
                 // A fresh token per connection lets Disconnect stop only the loop it started.
                 _readCts = new CancellationTokenSource();
+                CancellationToken readToken = _readCts.Token;
                 // The read loop runs without being awaited, and its failures arrive as
                 // ErrorReceived events.
-                Task.Run(() => ReadLoop(_readCts.Token));
+                Task.Run(() => ReadLoop(readToken));
             }
             catch (Exception ex)
             {
                 // Tears down the partial state before reporting, then rethrows the original
-                // exception to the caller.
+                // exception to the caller; a cancelled connect throws OperationCanceledException
+                // and is not reported.
                 Disconnect();
+                cancellationToken.ThrowIfCancellationRequested();
                 var errorHandler = ErrorReceived;
                 if (errorHandler != null)
                 {
@@ -287,6 +290,8 @@ namespace WelsaTro.Nayax
         private void ReadLoop(CancellationToken cancellationToken)
         {
             byte[] buffer = new byte[4096];
+            char[] chars = new char[_encoding.GetMaxCharCount(buffer.Length)];
+            System.Text.Decoder decoder = _encoding.GetDecoder();
 
             while (!cancellationToken.IsCancellationRequested)
             {
@@ -301,9 +306,10 @@ namespace WelsaTro.Nayax
                     // several may arrive joined.
                     int bytesRead = _stream.Read(buffer, 0, buffer.Length);
                     // Zero bytes means the peer closed the connection, and the loop ends after
-                    // reporting it.
+                    // clearing the connection and reporting it.
                     if (bytesRead <= 0)
                     {
+                        if (!cancellationToken.IsCancellationRequested) Disconnect();
                         var errorHandler = ErrorReceived;
                         if (errorHandler != null)
                         {
@@ -312,9 +318,9 @@ namespace WelsaTro.Nayax
                         return;
                     }
 
-                    // A multi-byte UTF-8 character split across two reads decodes wrongly at the
-                    // boundary.
-                    string response = _encoding.GetString(buffer, 0, bytesRead);
+                    // The decoder keeps the start of a multi-byte UTF-8 character split across two
+                    // reads until the rest arrives.
+                    string response = new string(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
                     if (!string.IsNullOrEmpty(response))
                     {
                         var handler = ResponseReceived;
@@ -329,6 +335,7 @@ namespace WelsaTro.Nayax
                     // Errors caused by a requested shutdown are not reported.
                     if (!cancellationToken.IsCancellationRequested)
                     {
+                        Disconnect();
                         var errorHandler = ErrorReceived;
                         if (errorHandler != null)
                         {

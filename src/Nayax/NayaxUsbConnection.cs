@@ -42,6 +42,8 @@ namespace WelsaTro.Nayax
                 return Task.CompletedTask;
             }
 
+            // A port left from a failed open is released first.
+            Disconnect();
             // A timeout of -1 means writes block with no limit. Reads happen only inside the
             // DataReceived handler.
             _serialPort = new SerialPort(_portName, _baudRate, Parity.None, 8, StopBits.One)
@@ -99,6 +101,8 @@ namespace WelsaTro.Nayax
                 // or Close throws. IsConnected is false afterwards.
                 _serialPort.Dispose();
                 _serialPort = null;
+                // A partial line from this session is not carried into the next one.
+                lock (_readLock) _readBuffer.Clear();
             }
         }
 

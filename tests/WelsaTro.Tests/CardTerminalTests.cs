@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using WelsaTro.Commands;
 using WelsaTro.Monex;
@@ -91,6 +95,14 @@ namespace WelsaTro.Tests
             Assert.Contains(office.Records("raw-receipt"), r => ((string)r["receipt_data"]).Contains("\"transactionType\":\"Sale\"") && ((string)r["receipt_data"]).Contains("\"code\":\"9\""));
             string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Pellarix", "WelsaTro", "Logs");
             TestEnvironment.WaitFor(() => Directory.GetFiles(logs, "monex-wire-*.log").Any(f => ReadShared(f).Contains("TCP 127.0.0.1:" + terminal.Port + "] [purchase:41] [RX]")));
+
+            // A request cancelled before any reply ends as cancelled, not as an empty reply.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using (MonexTCP tcp = new MonexTCP("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port))
+            using (CancellationTokenSource cancel = new CancellationTokenSource(500))
+                Assert.True(tcp.EnqueueRequest("{}", cancel.Token).ContinueWith(t => t.IsCanceled).Result);
+            silent.Stop();
         }
 
         private static string ReadShared(string path)
@@ -133,6 +145,13 @@ namespace WelsaTro.Tests
             monex.CheckPortStatus();
             Assert.True(Wait(found));
             Assert.True(monex.PortFound);
+            // Checking again finds the terminal again. .NET can't reopen a pseudo port that still
+            // holds the settings it asks for, so its speed is changed first.
+            Process.Start("stty", "-F " + ports.A + " 9600").WaitForExit();
+            var foundAgain = new TaskCompletionSource<bool>();
+            monex.PortConnectAction = connected => foundAgain.TrySetResult(connected);
+            monex.CheckPortStatus();
+            Assert.True(Wait(foundAgain));
 
             var sale = new TaskCompletionSource<int>();
             monex.SaleAction = (amount, card, payment, receipt) => sale.TrySetResult(amount);

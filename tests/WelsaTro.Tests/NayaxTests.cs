@@ -43,6 +43,15 @@ namespace WelsaTro.Tests
                 Assert.Equal("PONG", Next(responses));
             }
             Assert.Equal("TCP connection closed by remote host.", Next(errors));
+            Assert.False(nayax.IsConnected);
+            await nayax.ConnectAsync();
+            using (TcpClient gateway = await peer.AcceptTcpClientAsync())
+            {
+                await nayax.SendAsync("PING");
+                byte[] buffer = new byte[4];
+                gateway.GetStream().ReadExactly(buffer, 0, 4);
+                Assert.Equal("PING", Encoding.UTF8.GetString(buffer));
+            }
             nayax.Disconnect();
             Assert.False(nayax.IsConnected);
             nayax.Dispose();

@@ -56,6 +56,10 @@ namespace WelsaTro.Tests
             Assert.True(board.Coil(1));
             ModbusService.Write(new WashFunction { network_address = "127.0.0.9", coil_number = 1 }, true, office.Address, BackOffice.Bay);
             Assert.Contains(office.Records("program-error"), e => (string)e["action"] == "Error Writing To Coils" && (string)e["terminal_name"] == "Bay 1");
+
+            WashFunction instant = new WashFunction { name = "instant", network_address = "127.0.0.3", slave_id = 1, coil_number = 2, duration = 0 };
+            Assert.True(service.StartService(new Service { name = "Instant", Wash_Functions = new[] { instant } }));
+            TestEnvironment.WaitFor(() => board.Coil(2));
         }
 
         [Fact]
