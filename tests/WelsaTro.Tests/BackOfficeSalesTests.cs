@@ -80,10 +80,10 @@ namespace WelsaTro.Tests
             Assert.Equal(2000, stored.payments.Single().amount);
             Assert.Equal("APPROVED", stored.raw_receipts.Single().receipt_data);
 
-            Assert.False(purchase.TerminalCreate(ep, new Terminal { name = "Bay 9", day_pass = "stale" }, "Checkout"));
+            Terminal stale = new Terminal { name = "Bay 9", day_pass = "stale" };
+            Assert.False(purchase.TerminalCreate(ep, stale, "Checkout"));
             Assert.Contains(office.Records("program-error"), e => (string)e["action"] == "Purchase Create Did Not Save" && (string)e["viewmodel"] == "Checkout");
             // Failed saves report the record's values.
-            Terminal stale = new Terminal { name = "Bay 9", day_pass = "stale" };
             Assert.False(line.TerminalUpdate(ep, stale, "Checkout"));
             Assert.False(payment.TerminalUpdate(ep, stale, "Checkout"));
             Assert.False(new RawReceipt { purchase = purchase.id, receipt_data = "DECLINED" }.TerminalCreate(ep, stale, "Checkout"));
