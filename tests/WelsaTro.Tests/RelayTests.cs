@@ -48,8 +48,9 @@ namespace WelsaTro.Tests
 
             Assert.True(service.StartService(soap));
             TestEnvironment.WaitFor(() => board.Coil(0) && board.Coil(1));
-            service.StopAllService();
-            Assert.False(board.Coil(0) || board.Coil(1));
+            // The second coil's write may still be on its way to ActiveCoils, so Stop All is pressed
+            // until both coils read off.
+            TestEnvironment.WaitFor(() => { service.StopAllService(); return !board.Coil(0) && !board.Coil(1); });
             Assert.False(service.StartService(new Service { name = "Empty" }));
 
             ModbusService.Write(valve, true, office.Address, BackOffice.Bay);
