@@ -21,7 +21,7 @@ namespace WelsaTro.Commands
 
         public override void Execute(object paramater)
         {
-            _Monex.SendRequest(new MonexRequest("ScanBarcode"));
+            _Monex.SendRequest(new MonexRequest(TransactionType.BARCODE));
         }
     }
 
@@ -39,7 +39,7 @@ namespace WelsaTro.Commands
 
         public override void Execute(object paramater)
         {
-            _Monex.SendRequest(new MonexRequest("Cancel"));
+            _Monex.SendRequest(new MonexRequest(TransactionType.CANCEL));
         }
     }
 

@@ -24,7 +24,7 @@ namespace WelsaTro.Nayax
 
 
             // Only an IP address is validated for TCP; the port is passed on unchecked.
-            if (string.Equals(normalizedType, "TCP", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(normalizedType, NayaxConnectionType.TCP, StringComparison.OrdinalIgnoreCase))
             {
                 if (string.IsNullOrWhiteSpace(ipAddress))
                 {
@@ -33,7 +33,7 @@ namespace WelsaTro.Nayax
 
                 _transport = new NayaxTcpConnection(ipAddress, tcpPort);
             }
-            else if (string.Equals(normalizedType, "USB", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(normalizedType, NayaxConnectionType.USB, StringComparison.OrdinalIgnoreCase))
             {
                 if (string.IsNullOrWhiteSpace(usbPort))
                 {
