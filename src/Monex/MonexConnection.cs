@@ -67,9 +67,9 @@ namespace WelsaTro.Monex
             CurrentPurchase = default(Purchase);
             // No-op defaults let callbacks be invoked even if the caller never assigns them.
             BarcodeAction = (string barcode) => { };
-            SaleAction = (int X, string Y, string Z, string ZZ) => { };
-            PreAuthAction = (int X, string Y, string Z, string ZZ) => { };
-            CompleteAuthAction = (int X) => { };
+            SaleAction = (int amount, string cardType, string paymentId, string receiptData) => { };
+            PreAuthAction = (int amount, string cardType, string paymentId, string receiptData) => { };
+            CompleteAuthAction = (int amount) => { };
             CancelAction = () => { };
             StatusAction = () => { };
             ErrorAction = (string status) => { };
@@ -96,7 +96,7 @@ namespace WelsaTro.Monex
             this.USBPort = USBPort;
             this.TcpIpAddress = IpAddress;
             this.TcpPort = TCPPort;
-            this.PortConnectAction = (bool C) => { };
+            this.PortConnectAction = (bool connected) => { };
             this.PortFound = false;
 
             // Timers are created for both transports. TimeoutPort returns at once on TCP.
