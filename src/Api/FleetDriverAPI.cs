@@ -31,8 +31,8 @@ namespace WelsaTro.Api
             string jsonContent = JsonConvert.SerializeObject(NewFleetDriver);
             NetResponse response = Generic.Create(cloud_ep + "/fleet-driver/", jsonContent, AuthToken);
             if (!response.success) return new WelsaTro.Types.FleetDriver();
-            WelsaTro.Types.FleetDriver founded = JsonConvert.DeserializeObject<WelsaTro.Types.FleetDriver>(response.content);
-            return founded;
+            WelsaTro.Types.FleetDriver Created = JsonConvert.DeserializeObject<WelsaTro.Types.FleetDriver>(response.content);
+            return Created;
         }
 
         public static WelsaTro.Types.FleetDriver Update(string cloud_ep, WelsaTro.Types.FleetDriver UpdateFleetDriver, string AuthToken)

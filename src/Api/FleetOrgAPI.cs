@@ -30,8 +30,8 @@ namespace WelsaTro.Api
             string jsonContent = JsonConvert.SerializeObject(NewFleetOrg);
             NetResponse response = Generic.Create(cloud_ep + "/fleet-org/", jsonContent, AuthToken);
             if (!response.success) return new WelsaTro.Types.FleetOrg();
-            WelsaTro.Types.FleetOrg founded = JsonConvert.DeserializeObject<WelsaTro.Types.FleetOrg>(response.content);
-            return founded;
+            WelsaTro.Types.FleetOrg Created = JsonConvert.DeserializeObject<WelsaTro.Types.FleetOrg>(response.content);
+            return Created;
         }
 
         public static WelsaTro.Types.FleetOrg Update(string cloud_ep, WelsaTro.Types.FleetOrg UpdateFleetOrg, string AuthToken)

@@ -33,8 +33,8 @@ namespace WelsaTro.Api
             string jsonContent = JsonConvert.SerializeObject(NewFleetPurchase);
             NetResponse response = Generic.Create(cloud_ep + "/fleet-purchase/", jsonContent, AuthToken);
             if (!response.success) return new WelsaTro.Types.FleetPurchase();
-            WelsaTro.Types.FleetPurchase founded = JsonConvert.DeserializeObject<WelsaTro.Types.FleetPurchase>(response.content);
-            return founded;
+            WelsaTro.Types.FleetPurchase Created = JsonConvert.DeserializeObject<WelsaTro.Types.FleetPurchase>(response.content);
+            return Created;
         }
 
         public static WelsaTro.Types.FleetPurchase PublicCreate(string cloud_ep, WelsaTro.Types.FleetPurchase NewFleetPurchase, string day_pass)
@@ -42,8 +42,8 @@ namespace WelsaTro.Api
             string jsonContent = JsonConvert.SerializeObject(NewFleetPurchase);
             NetResponse response = Generic.PublicCreate(cloud_ep + "/fleet-purchase/?day_pass=" + day_pass, jsonContent);
             if (!response.success) return new WelsaTro.Types.FleetPurchase();
-            WelsaTro.Types.FleetPurchase founded = JsonConvert.DeserializeObject<WelsaTro.Types.FleetPurchase>(response.content);
-            return founded;
+            WelsaTro.Types.FleetPurchase Created = JsonConvert.DeserializeObject<WelsaTro.Types.FleetPurchase>(response.content);
+            return Created;
         }
         /// <summary>
         /// Sends the purchase as multipart form data with the signature attached as a PNG file

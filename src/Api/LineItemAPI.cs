@@ -11,8 +11,8 @@ namespace WelsaTro.Api
             string jsonContent = JsonConvert.SerializeObject(NewLineItem);
             NetResponse response = Generic.PublicCreate(cloud_ep + "/terminal-line-item/?day_pass=" + day_pass, jsonContent);
             if (!response.success) return new WelsaTro.Types.LineItem();
-            WelsaTro.Types.LineItem founded = JsonConvert.DeserializeObject<WelsaTro.Types.LineItem>(response.content);
-            return founded;
+            WelsaTro.Types.LineItem Created = JsonConvert.DeserializeObject<WelsaTro.Types.LineItem>(response.content);
+            return Created;
         }
 
         public static WelsaTro.Types.LineItem PublicUpdate(string cloud_ep, WelsaTro.Types.LineItem LineItem, string day_pass)
