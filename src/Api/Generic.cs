@@ -88,7 +88,6 @@ namespace WelsaTro.Api
         /// </summary>
         public static async Task<NetResponse> GetAsync(HttpClient HttpClient, string address)
         {
-            NetResponse NetResp;
             try
             {
                 using HttpResponseMessage response = await HttpClient.GetAsync(address);
@@ -97,29 +96,24 @@ namespace WelsaTro.Api
                 if (success)
                 {
                     string content = await response.Content.ReadAsStringAsync();
-                    NetResp = new NetResponse(content, true);
-                    return NetResp;
+                    return new NetResponse(content, true);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
 
@@ -178,7 +172,6 @@ namespace WelsaTro.Api
         }
         public static async Task<NetResponse> CreateAsync(HttpClient HttpClient, string address, StringContent content)
         {
-            NetResponse NetResp;
             try
             {
                 // A non-success status does not throw; it falls through to FailedResponse.
@@ -191,34 +184,28 @@ namespace WelsaTro.Api
                 if (success)
                 {
                     string response_content = await response.Content.ReadAsStringAsync();
-                    NetResp = new NetResponse(response_content, success);
-                    return NetResp;
+                    return new NetResponse(response_content, success);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
         public static async Task<NetResponse> CreateFormAsync(HttpClient HttpClient, string address, MultipartFormDataContent content)
         {
-            NetResponse NetResp;
             try
             {
                 using HttpResponseMessage response = await HttpClient.PostAsync(address, content);
@@ -228,29 +215,24 @@ namespace WelsaTro.Api
                 {
                     string response_content = await response.Content.ReadAsStringAsync();
                     
-                    NetResp = new NetResponse(response_content, success);
-                    return NetResp;
+                    return new NetResponse(response_content, success);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
 
@@ -301,7 +283,6 @@ namespace WelsaTro.Api
 
         public static async Task<NetResponse> UpdateAsync(HttpClient HttpClient, string address, StringContent content)
         {
-            NetResponse NetResp;
             try
             {
                 // HttpMethod is built from a string because this HttpClient has no PatchAsync.
@@ -312,29 +293,24 @@ namespace WelsaTro.Api
                 if (success)
                 {
                     string response_content = await response.Content.ReadAsStringAsync();
-                    NetResp = new NetResponse(response_content, true);
-                    return NetResp;
+                    return new NetResponse(response_content, true);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
 
@@ -360,7 +336,6 @@ namespace WelsaTro.Api
 
         public static async Task<NetResponse> DeleteAsync(HttpClient HttpClient, string address)
         {
-            NetResponse NetResp;
             try
             {
                 using HttpResponseMessage response = await HttpClient.DeleteAsync(address);
@@ -369,29 +344,24 @@ namespace WelsaTro.Api
                 if (success)
                 {
                     string response_content = await response.Content.ReadAsStringAsync();
-                    NetResp = new NetResponse(response_content, true);
-                    return NetResp;
+                    return new NetResponse(response_content, true);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
 
@@ -409,7 +379,6 @@ namespace WelsaTro.Api
 
         public static async Task<NetResponse> PostAsync(HttpClient HttpClient, string address, StringContent content)
         {
-            NetResponse NetResp;
             try
             {
                 using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), address) { Content = content };
@@ -419,29 +388,24 @@ namespace WelsaTro.Api
                 if (success)
                 {
                     string response_content = await response.Content.ReadAsStringAsync();
-                    NetResp = new NetResponse(response_content, true);
-                    return NetResp;
+                    return new NetResponse(response_content, true);
                 }
                 else
                 {
-                    NetResp = FailedResponse(response);
-                    return NetResp;
+                    return FailedResponse(response);
                 }
             }
             catch (HttpRequestException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (WebException e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
             catch (Exception e)
             {
-                NetResp = new NetResponse(e.ToString(), false);
-                return NetResp;
+                return new NetResponse(e.ToString(), false);
             }
         }
     }
